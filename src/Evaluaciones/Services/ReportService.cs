@@ -1,5 +1,4 @@
 using Dapper;
-using Evaluaciones.Controllers.Controllers.Evaluaciones;
 using Evaluaciones.Interfaces;
 using Evaluaciones.Models.Evaluaciones.Report;
 using Evaluaciones.Models.Evaluaciones.Report.Chart;

@@ -1,7 +1,7 @@
 namespace Evaluaciones.Models.Evaluaciones.Survey.DTOs;
 public class CategoryQuestionDTO : CategoryQuestion
 {
-    public IEnumerable<SurveyQuestionDTO> Questions { get; set; } = default!;
+    public List<SurveyQuestionDTO> Questions { get; set; } = default!;
 }
 
 public class SurveyConfiguration
