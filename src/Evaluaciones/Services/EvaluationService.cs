@@ -129,7 +129,7 @@ namespace Evaluaciones.Services
         { "@UserId", userId },
         { "@EvaluationId", evaluationId }
       };
-      string query = "INSERT INTO EvaluationUserEvaluations360 (EvaluationId, EvaluatedUserId, EvaluatorUserId,EvaluationCategoryId, Finished, FinishedDate, SurveyId, Comment) VALUES (@EvaluationId, @EvaluatedUserId, @EvaluatorUserId,  @EvaluationCategoryId, FALSE, NULL, @SurveyId, NULL);";
+      string query = "INSERT INTO EvaluationUserEvaluations360 (EvaluationId, EvaluatedUserId, EvaluatorUserId,EvaluationCategoryId, Finished, FinishedDate, SurveyId, Comment) VALUES (@EvaluationId, @UserId, @UserId, 1, 0, NULL, (SELECT MAX(SurveyId) FROM Surveys WHERE EvaluationId = @EvaluationId), NULL);";
 
       try
       {

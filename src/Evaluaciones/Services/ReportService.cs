@@ -126,7 +126,7 @@ namespace Evaluaciones.Services
                         Title = categoryName,
                         Count = completed.Evaluadores,
                         CompletedCount = completed.Completados,
-                        PercentageCompleted = ((decimal)completed.Evaluadores),
+                        PercentageCompleted = completed.PorcentajeCompletado,
                         Average = Math.Round(group.Average(a => (double)a.Value),2),
                         Questions = group.Select(item => new EvaluationSummary
                         {
