@@ -106,21 +106,26 @@ BEGIN
 END
 GO
 
+-- An evaluation with the names of its type, relation load (degrees) and status, as EvaluationDTO reads them.
+CREATE VIEW EvaluationHeaders AS
+    SELECT e.EvaluationId, e.Name AS EvaluationName, e.Description AS EvaluationDescription, t.Name AS EvaluationType,
+        l.Name AS EvaluationDegrees, s.Name AS EvaluationStatus, e.DueDate, e.Duration, e.RelationLoadId
+    FROM Evaluations e
+    LEFT JOIN EvaluationTypes t ON t.Id = e.EvaluationTypeId
+    LEFT JOIN RelationLoads l ON l.RelationLoadId = e.RelationLoadId
+    LEFT JOIN EvaluationStatuses s ON s.EvaluationStatusId = e.EvaluationStatusId;
+GO
+
 -- The evaluations in which the user evaluates someone, counted over the user's rows.
 CREATE PROCEDURE GetMyEvaluations @UserId NVARCHAR(50)
 AS
 BEGIN
-    SELECT e.EvaluationId, e.Name AS EvaluationName, e.Description AS EvaluationDescription, t.Name AS EvaluationType,
-        l.Name AS EvaluationDegrees, s.Name AS EvaluationStatus, e.DueDate, e.Duration, e.RelationLoadId,
-        COUNT(r.EvaluationUserEvaluation360Id) AS CountEvaluations,
-        COUNT(CASE WHEN r.Finished = 1 THEN 1 END) AS FinishedCount,
+    SELECT h.*, COUNT(*) AS CountEvaluations, COUNT(CASE WHEN r.Finished = 1 THEN 1 END) AS FinishedCount,
         AVG(CASE WHEN r.Finished = 1 THEN 100.0 ELSE 0 END) AS ProgressPercentage
-    FROM Evaluations e
-    JOIN EvaluationUserEvaluations360 r ON r.EvaluationId = e.EvaluationId AND r.EvaluatorUserId = @UserId
-    LEFT JOIN EvaluationTypes t ON t.Id = e.EvaluationTypeId
-    LEFT JOIN RelationLoads l ON l.RelationLoadId = e.RelationLoadId
-    LEFT JOIN EvaluationStatuses s ON s.EvaluationStatusId = e.EvaluationStatusId
-    GROUP BY e.EvaluationId, e.Name, e.Description, t.Name, l.Name, s.Name, e.DueDate, e.Duration, e.RelationLoadId;
+    FROM EvaluationHeaders h
+    JOIN EvaluationUserEvaluations360 r ON r.EvaluationId = h.EvaluationId AND r.EvaluatorUserId = @UserId
+    GROUP BY h.EvaluationId, h.EvaluationName, h.EvaluationDescription, h.EvaluationType, h.EvaluationDegrees,
+        h.EvaluationStatus, h.DueDate, h.Duration, h.RelationLoadId;
 END
 GO
 
@@ -128,36 +133,26 @@ GO
 CREATE PROCEDURE GetMyEvaluationById @UserId NVARCHAR(50), @EvaluationId INT
 AS
 BEGIN
-    SELECT e.EvaluationId, e.Name AS EvaluationName, e.Description AS EvaluationDescription, t.Name AS EvaluationType,
-        l.Name AS EvaluationDegrees, s.Name AS EvaluationStatus, e.DueDate, e.Duration, e.RelationLoadId,
-        COUNT(r.EvaluationUserEvaluation360Id) AS CountEvaluations,
-        COUNT(CASE WHEN r.Finished = 1 THEN 1 END) AS FinishedCount,
+    SELECT h.*, COUNT(r.EvaluationUserEvaluation360Id) AS CountEvaluations, COUNT(CASE WHEN r.Finished = 1 THEN 1 END) AS FinishedCount,
         COALESCE(AVG(CASE WHEN r.Finished = 1 THEN 100.0 WHEN r.Finished = 0 THEN 0 END), 0) AS ProgressPercentage
-    FROM Evaluations e
-    LEFT JOIN EvaluationUserEvaluations360 r ON r.EvaluationId = e.EvaluationId AND (@UserId IS NULL OR r.EvaluatorUserId = @UserId)
-    LEFT JOIN EvaluationTypes t ON t.Id = e.EvaluationTypeId
-    LEFT JOIN RelationLoads l ON l.RelationLoadId = e.RelationLoadId
-    LEFT JOIN EvaluationStatuses s ON s.EvaluationStatusId = e.EvaluationStatusId
-    WHERE e.EvaluationId = @EvaluationId
-    GROUP BY e.EvaluationId, e.Name, e.Description, t.Name, l.Name, s.Name, e.DueDate, e.Duration, e.RelationLoadId;
+    FROM EvaluationHeaders h
+    LEFT JOIN EvaluationUserEvaluations360 r ON r.EvaluationId = h.EvaluationId AND (@UserId IS NULL OR r.EvaluatorUserId = @UserId)
+    WHERE h.EvaluationId = @EvaluationId
+    GROUP BY h.EvaluationId, h.EvaluationName, h.EvaluationDescription, h.EvaluationType, h.EvaluationDegrees,
+        h.EvaluationStatus, h.DueDate, h.Duration, h.RelationLoadId;
 END
 GO
 
 CREATE PROCEDURE GetEvaluationById @EvaluationId INT
 AS
 BEGIN
-    SELECT e.EvaluationId, e.Name AS EvaluationName, e.Description AS EvaluationDescription, t.Name AS EvaluationType,
-        l.Name AS EvaluationDegrees, s.Name AS EvaluationStatus, e.DueDate, e.Duration, e.RelationLoadId,
-        COUNT(r.EvaluationUserEvaluation360Id) AS CountEvaluations,
-        COUNT(CASE WHEN r.Finished = 1 THEN 1 END) AS FinishedCount,
+    SELECT h.*, COUNT(r.EvaluationUserEvaluation360Id) AS CountEvaluations, COUNT(CASE WHEN r.Finished = 1 THEN 1 END) AS FinishedCount,
         COALESCE(AVG(CASE WHEN r.Finished = 1 THEN 100.0 WHEN r.Finished = 0 THEN 0 END), 0) AS ProgressPercentage
-    FROM Evaluations e
-    LEFT JOIN EvaluationUserEvaluations360 r ON r.EvaluationId = e.EvaluationId
-    LEFT JOIN EvaluationTypes t ON t.Id = e.EvaluationTypeId
-    LEFT JOIN RelationLoads l ON l.RelationLoadId = e.RelationLoadId
-    LEFT JOIN EvaluationStatuses s ON s.EvaluationStatusId = e.EvaluationStatusId
-    WHERE e.EvaluationId = @EvaluationId
-    GROUP BY e.EvaluationId, e.Name, e.Description, t.Name, l.Name, s.Name, e.DueDate, e.Duration, e.RelationLoadId;
+    FROM EvaluationHeaders h
+    LEFT JOIN EvaluationUserEvaluations360 r ON r.EvaluationId = h.EvaluationId
+    WHERE h.EvaluationId = @EvaluationId
+    GROUP BY h.EvaluationId, h.EvaluationName, h.EvaluationDescription, h.EvaluationType, h.EvaluationDegrees,
+        h.EvaluationStatus, h.DueDate, h.Duration, h.RelationLoadId;
 END
 GO
 
