@@ -49,7 +49,7 @@ public sealed class SqliteDatabase : IDisposable
     public Outcome CallProcedure(string name, Dictionary<string, object?> parameters)
     {
         return _procedures.TryGetValue(name, out var body)
-            ? Execute(body, parameters)
+            ? Run(body, parameters)
             : new Outcome([], $"Could not find stored procedure '{name}'.");
     }
 
@@ -59,14 +59,23 @@ public sealed class SqliteDatabase : IDisposable
         sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\(\)", "last_insert_rowid()", Options);
         sql = Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", Options);
         var procedure = Regex.Match(sql, @"^\s*(?:--[^\n]*\s*)*CREATE\s+PROC(?:EDURE)?\s+\[?(\w+)\]?.*?\bAS\s+(?:BEGIN\b(.*)\bEND\W*|(.*))$", Options);
+        if (!procedure.Success)
+        {
+            return Run(sql, parameters);
+        }
+        lock (_lock)
+        {
+            _procedures[procedure.Groups[1].Value] = procedure.Groups[2].Success ? procedure.Groups[2].Value : procedure.Groups[3].Value;
+        }
+        return new Outcome([], null);
+    }
+
+    // Runs translated SQL; each SELECT gives a result set, and the rows changed between them give a count.
+    private Outcome Run(string sql, Dictionary<string, object?> parameters)
+    {
         var results = new List<StatementResult>();
         lock (_lock)
         {
-            if (procedure.Success)
-            {
-                _procedures[procedure.Groups[1].Value] = procedure.Groups[2].Success ? procedure.Groups[2].Value : procedure.Groups[3].Value;
-                return new Outcome(results, null);
-            }
             try
             {
                 using var command = _connection.CreateCommand();
@@ -77,22 +86,23 @@ public sealed class SqliteDatabase : IDisposable
                 }
                 using var reader = command.ExecuteReader();
                 var changed = -1;
-                do
+                void CountChanges()
                 {
                     if (reader.RecordsAffected != changed)
                     {
                         results.Add(new StatementResult { Count = reader.RecordsAffected - Math.Max(changed, 0) });
                         changed = reader.RecordsAffected;
                     }
+                }
+                do
+                {
+                    CountChanges();
                     if (reader.FieldCount > 0)
                     {
                         results.Add(ReadResultSet(reader));
                     }
                 } while (reader.NextResult());
-                if (reader.RecordsAffected != changed)
-                {
-                    results.Add(new StatementResult { Count = reader.RecordsAffected - Math.Max(changed, 0) });
-                }
+                CountChanges();
                 return new Outcome(results, null);
             }
             catch (Exception e) when (e is SqliteException or InvalidOperationException or FormatException)

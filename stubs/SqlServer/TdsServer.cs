@@ -174,13 +174,14 @@ public sealed class TdsServer : IDisposable
         var memory = new MemoryStream();
         var writer = new BinaryWriter(memory);
         var results = outcome.Results;
+        var done = rpc ? (byte)0xFF : (byte)0xFD; // DONEINPROC or DONE after each statement
         for (var r = 0; r < results.Count; r++)
         {
             var more = rpc || outcome.Error is not null || r < results.Count - 1 ? 0x01 : 0x00;
             var columns = results[r].Columns;
             if (columns is null)
             {
-                writer.Write(Done(rpc ? (byte)0xFF : (byte)0xFD, more | 0x10, 0xC3, results[r].Count));
+                writer.Write(Done(done, more | 0x10, 0xC3, results[r].Count));
                 continue;
             }
             writer.Write((byte)0x81);
@@ -200,7 +201,7 @@ public sealed class TdsServer : IDisposable
                     WriteValue(writer, columns[c].Kind, row[c]);
                 }
             }
-            writer.Write(Done(rpc ? (byte)0xFF : (byte)0xFD, more | 0x10, 0xC1, results[r].Rows.Count));
+            writer.Write(Done(done, more | 0x10, 0xC1, results[r].Rows.Count));
         }
         if (outcome.Error is { } message)
         {

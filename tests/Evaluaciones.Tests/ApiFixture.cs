@@ -37,9 +37,9 @@ public sealed class ApiFixture : IDisposable
 
     public async Task<T> GetAsync<T>(string url, HttpClient? client = null) => (await (client ?? Client()).GetFromJsonAsync<T>(url))!;
 
-    public async Task<int> CreateEvaluationAsync(string name, HttpClient? client = null)
+    public async Task<int> CreateEvaluationAsync(string name)
     {
-        client ??= Client();
+        var client = Client();
         (await client.PostAsJsonAsync("/Evaluation", new { name, evaluationTypeId = 1, relationLoadId = 4, duration = "30 minutos" })).EnsureSuccessStatusCode();
         var all = await client.GetFromJsonAsync<List<AdminEvaluationsDTO>>("/Evaluation/GetAll");
         return all!.Single(e => e.Name == name).EvaluationId;
