@@ -96,7 +96,8 @@ public class SurveyAndReportJobsTests(ApiFixture api)
     {
         var scenario = await api.CreateEvaluationWithSurveyAsync("Job 30");
         var response = await api.Client().PostAsJsonAsync($"/Survey/category/{scenario.CategoryId}/question", new { title = "Pregunta", description = "Nueva" });
-        Assert.Equal(1, await response.Content.ReadFromJsonAsync<int>());
+        var added = (await api.TemplateAsync(scenario.Id)).Single().Questions.Last();
+        Assert.Equal((added.SurveyQuestionId, "Pregunta"), (await response.Content.ReadFromJsonAsync<int>(), added.Title));
         Assert.Equal(["Escucha", "Explica", "Pregunta"], await QuestionTitles(scenario.Id));
     }
 

@@ -215,7 +215,7 @@ namespace Evaluaciones.Services
                         { "@Description", q.Description },
                     };
 
-                var result = await _baseRepository.ExecuteNonQueryAsync(query, parameters, commandType: CommandType.Text);
+                var result = await _baseRepository.ExecuteSimpleStoredProcedureAsync<int>(query, parameters, commandType: CommandType.Text);
 
                 return result;
             }
