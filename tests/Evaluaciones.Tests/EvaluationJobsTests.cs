@@ -1,9 +1,13 @@
+using System.Data;
 using System.Net;
 using System.Net.Http.Json;
+using Dapper;
+using Evaluaciones.Interfaces;
 using Evaluaciones.Models.Catalogs;
 using Evaluaciones.Models.Evaluaciones.Evaluacion;
 using Evaluaciones.Models.Evaluaciones.Evaluacion.DTOs;
 using Evaluaciones.Models.Evaluaciones.Survey.DTOs;
+using Evaluaciones.Services;
 
 namespace Evaluaciones.Tests;
 
@@ -148,6 +152,31 @@ public class EvaluationJobsTests(ApiFixture api)
         var removed = await api.Client().DeleteAsync($"/Evaluation/participant/relations/{scenario.Id}/u-101");
         Assert.Equal(2, await removed.Content.ReadFromJsonAsync<int>());
         Assert.Empty(await api.GetAsync<List<Participant>>($"/Evaluation/{scenario.Id}/participants"));
+    }
+
+    /// <summary>Records the commands it runs; DeleteResults times out.</summary>
+    private sealed class DeleteResultsTimesOut : IBaseRepository
+    {
+        public List<string> Commands { get; } = [];
+        public Task<int> ExecuteNonQueryAsync(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.Text)
+        {
+            Commands.Add(command);
+            return command == "DeleteResults" ? throw new TimeoutException(command) : Task.FromResult(1);
+        }
+        public Task<IEnumerable<T>> ExecuteQueryAsync<T>(string command, Dictionary<string, object> parameters = null!, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
+        public Task<IEnumerable<T>> ExecuteStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
+        public Task<T>? ExecuteSimpleStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
+        public Task<TResult> ExecuteQueryMultipleAsync<TResult>(string command, Dictionary<string, object> parameters, Func<SqlMapper.GridReader, Task<TResult>> mapFunction, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
+        public Task<IEnumerable<T1>> ExecuteStoredProcedureAsync<T1, T2>(string command, Func<T1, T2, T1> map, string splitOn, Dictionary<string, object>? parameters = null) => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task RemoveResults_WhenDeletingTheAnswersFails_KeepsTheParticipantAndReportsThatError()
+    {
+        var repository = new DeleteResultsTimesOut();
+        var error = await Assert.ThrowsAsync<Exception>(() => new EvaluationService(repository).RemoveResults(1, "u-101"));
+        Assert.IsType<TimeoutException>(error.InnerException);
+        Assert.Equal(["DeleteResults"], repository.Commands);
     }
 
     [Fact]

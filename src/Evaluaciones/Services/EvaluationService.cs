@@ -194,13 +194,13 @@ namespace Evaluaciones.Services
       string query = "DeleteResults";
       try
       {
-        return await _baseRepository.ExecuteNonQueryAsync(query, parameters, CommandType.StoredProcedure);
+        var result = await _baseRepository.ExecuteNonQueryAsync(query, parameters, CommandType.StoredProcedure);
+        await RemoveParticipant(evaluationId, userId);
+        return result;
       }
       catch (Exception ex)
       {
         throw new Exception("An error occurred while fetching evaluation types.", ex);
-      }finally{
-        await RemoveParticipant(evaluationId, userId);
       }
     }
 
