@@ -1,8 +1,6 @@
 using System.Data;
 using System.Net;
 using System.Net.Http.Json;
-using Dapper;
-using Evaluaciones.Interfaces;
 using Evaluaciones.Models.Catalogs;
 using Evaluaciones.Models.Evaluaciones.Evaluacion;
 using Evaluaciones.Models.Evaluaciones.Evaluacion.DTOs;
@@ -155,19 +153,14 @@ public class EvaluationJobsTests(ApiFixture api)
     }
 
     /// <summary>Records the commands it runs; DeleteResults times out.</summary>
-    private sealed class DeleteResultsTimesOut : IBaseRepository
+    private sealed class DeleteResultsTimesOut : UnsupportedRepository
     {
         public List<string> Commands { get; } = [];
-        public Task<int> ExecuteNonQueryAsync(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.Text)
+        public override Task<int> ExecuteNonQueryAsync(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.Text)
         {
             Commands.Add(command);
             return command == "DeleteResults" ? throw new TimeoutException(command) : Task.FromResult(1);
         }
-        public Task<IEnumerable<T>> ExecuteQueryAsync<T>(string command, Dictionary<string, object> parameters = null!, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<IEnumerable<T>> ExecuteStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<T>? ExecuteSimpleStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<TResult> ExecuteQueryMultipleAsync<TResult>(string command, Dictionary<string, object> parameters, Func<SqlMapper.GridReader, Task<TResult>> mapFunction, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<IEnumerable<T1>> ExecuteStoredProcedureAsync<T1, T2>(string command, Func<T1, T2, T1> map, string splitOn, Dictionary<string, object>? parameters = null) => throw new NotSupportedException();
     }
 
     [Fact]

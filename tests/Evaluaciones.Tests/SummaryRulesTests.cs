@@ -1,6 +1,4 @@
 using System.Data;
-using Dapper;
-using Evaluaciones.Interfaces;
 using Evaluaciones.Models.Evaluaciones.Report.Summary;
 using Evaluaciones.Services;
 
@@ -10,15 +8,10 @@ namespace Evaluaciones.Tests;
 public class SummaryRulesTests
 {
     /// <summary>Hands GetEvaluationAvg's rows to the service; the service calls nothing else.</summary>
-    private sealed class SummaryRows(params EvaluationSummary[] rows) : IBaseRepository
+    private sealed class SummaryRows(params EvaluationSummary[] rows) : UnsupportedRepository
     {
-        public Task<IEnumerable<T>> ExecuteStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) =>
+        public override Task<IEnumerable<T>> ExecuteStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) =>
             Task.FromResult(command == "GetEvaluationAvg" ? rows.Cast<T>() : throw new InvalidOperationException(command));
-        public Task<IEnumerable<T>> ExecuteQueryAsync<T>(string command, Dictionary<string, object> parameters = null!, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<T>? ExecuteSimpleStoredProcedureAsync<T>(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<TResult> ExecuteQueryMultipleAsync<TResult>(string command, Dictionary<string, object> parameters, Func<SqlMapper.GridReader, Task<TResult>> mapFunction, CommandType commandType = CommandType.StoredProcedure) => throw new NotSupportedException();
-        public Task<int> ExecuteNonQueryAsync(string command, Dictionary<string, object>? parameters = null, CommandType commandType = CommandType.Text) => throw new NotSupportedException();
-        public Task<IEnumerable<T1>> ExecuteStoredProcedureAsync<T1, T2>(string command, Func<T1, T2, T1> map, string splitOn, Dictionary<string, object>? parameters = null) => throw new NotSupportedException();
     }
 
     private static EvaluationSummary Row(int category, string? name, string title, decimal value, int evaluators = 2, int finished = 1) => new()

@@ -96,9 +96,9 @@ public class SurveyAndReportJobsTests(ApiFixture api)
     {
         var scenario = await api.CreateEvaluationWithSurveyAsync("Job 30");
         var response = await api.Client().PostAsJsonAsync($"/Survey/category/{scenario.CategoryId}/question", new { title = "Pregunta", description = "Nueva" });
-        var added = (await api.TemplateAsync(scenario.Id)).Single().Questions.Last();
-        Assert.Equal((added.SurveyQuestionId, "Pregunta"), (await response.Content.ReadFromJsonAsync<int>(), added.Title));
-        Assert.Equal(["Escucha", "Explica", "Pregunta"], await QuestionTitles(scenario.Id));
+        var questions = (await api.TemplateAsync(scenario.Id)).Single().Questions;
+        Assert.Equal(questions.Last().SurveyQuestionId, await response.Content.ReadFromJsonAsync<int>());
+        Assert.Equal(["Escucha", "Explica", "Pregunta"], questions.Select(q => q.Title));
     }
 
     [Fact]
