@@ -227,7 +227,7 @@ namespace Evaluaciones.Controllers
         }
 
         [HttpPost("add-participants")]
-        public async Task<IEnumerable<int>> AddParticipant([FromBody] AddParticipant participants)
+        public async Task<IEnumerable<int>> AddParticipants([FromBody] AddParticipant participants)
         {
             int companyId = int.Parse(User.FindFirst("CompanyId")?.Value!);
             try

@@ -17,7 +17,7 @@ namespace Evaluaciones.Controllers
         private readonly IReportService _reportService = reportService;
 
         [HttpGet("header/{evaluationId}/{userId}")]
-        public async Task<ReportHeader> GetEvaluationsAsync(int evaluationId, string userId)
+        public async Task<ReportHeader> GetReportHeader(int evaluationId, string userId)
         {
             try
             {
@@ -30,7 +30,7 @@ namespace Evaluaciones.Controllers
         }
 
         [HttpGet("chart/{evaluationId}/{userId}/{evaluationCategoryId}")]
-        public async Task<IEnumerable<ChartResult>> GetEvaluationsAsync(int evaluationId, string userId, int evaluationCategoryId)
+        public async Task<IEnumerable<ChartResult>> GetCompetencyChart(int evaluationId, string userId, int evaluationCategoryId)
         {
             try
             {

@@ -40,7 +40,7 @@ namespace Evaluaciones.Controllers
         }
 
         [HttpPut("category/{id}")]
-        public async Task<int> CreateCategory(int id, [FromBody] CategoryQuestion c)
+        public async Task<int> UpdateCategory(int id, [FromBody] CategoryQuestion c)
         {
             try
             {
@@ -53,7 +53,7 @@ namespace Evaluaciones.Controllers
         }
 
         [HttpDelete("category/{id}")]
-        public async Task<int> CreateCategory(int id)
+        public async Task<int> DeleteCategory(int id)
         {
             try
             {
@@ -133,7 +133,7 @@ namespace Evaluaciones.Controllers
         }
 
         [HttpDelete("question/{questionId}")]
-        public async Task<int> DeteleQuestion(int questionId)
+        public async Task<int> DeleteQuestion(int questionId)
         {
             try
             {
