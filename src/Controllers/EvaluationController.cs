@@ -95,7 +95,6 @@ namespace Evaluaciones.Controllers
         [HttpGet("byId/{evaluationId}")]
         public async Task<EvaluationDTO> GetEvaluationId(int evaluationId)
         {
-            var UserId = User.FindFirst("Id")?.Value;
             try
             {
                 return await _evaluationService.GetEvaluationId(evaluationId);

@@ -81,7 +81,6 @@ namespace Evaluaciones.Controllers
         [HttpGet("{id}")]
         public async Task<SurveyDTO> GetSurveysAsync(int id)
         {
-            var UserId = User.FindFirst("Id")?.Value;
             try
             {
                 return await _surveyService.GetSurveysAsync(id);
@@ -95,7 +94,6 @@ namespace Evaluaciones.Controllers
         [HttpPost("submit")]
         public async Task<bool> SubmitSurvey([FromBody] SurveyResponseDTO dto)
         {
-            var UserId = User.FindFirst("Id")?.Value;
             try
             {
                 return await _surveyService.SubmitSurvey(dto);
