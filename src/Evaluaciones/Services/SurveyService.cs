@@ -104,11 +104,11 @@ namespace Evaluaciones.Services
             }
         }
 
-        public async Task<SurveyDTO> GetSurveysAsync(int surveyId)
+        public async Task<SurveyDTO> GetSurveysAsync(int evaluationUserEvaluation360Id)
         {
             var parameters = new Dictionary<string, object>
             {
-                { "@EvaluationUserEvaluation360Id", surveyId }
+                { "@EvaluationUserEvaluation360Id", evaluationUserEvaluation360Id }
             };
             string query = "GetSurvey360";
 
@@ -157,13 +157,13 @@ namespace Evaluaciones.Services
 
                 string updateEvaluation = @"UPDATE [dbo].[EvaluationUserEvaluations360] SET Finished = 1, FinishedDate = GETDATE(), Comment = @Comment WHERE EvaluationUserEvaluation360Id = @EvaluationUserEvaluation360Id";
 
-                var parameters2 = new Dictionary<string, object>
+                var updateParameters = new Dictionary<string, object>
                         {
                             { "@EvaluationUserEvaluation360Id", dto.EvaluationUserEvaluations360Id },
                             { "@Comment", dto.Comment }
                         };
 
-                await _baseRepository.ExecuteNonQueryAsync(updateEvaluation, parameters2, commandType: CommandType.Text);
+                await _baseRepository.ExecuteNonQueryAsync(updateEvaluation, updateParameters, commandType: CommandType.Text);
 
                 return true;
             }
